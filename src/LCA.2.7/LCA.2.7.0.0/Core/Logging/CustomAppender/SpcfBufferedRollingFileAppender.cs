@@ -124,6 +124,16 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
                 DumpToBackupFile();
             }
 
+            // Nothing to prepare: the file is opened each time the lock is acquired.
+            public override void ActivateOptions()
+            {
+            }
+
+            // Nothing to release: CloseFile already dumps the buffer.
+            public override void OnClose()
+            {
+            }
+
             // *****EXCEPTION MANAGEMENT POLICY*****
             // Creating the directory (mNNN) and opening the file (mNNN) may throw,
             // e.g. because of read-only access or insufficient permissions. These
