@@ -30,6 +30,17 @@ namespace Intuit.Spc.Foundations.Tests
             Directory.Delete(mFolder, true);
         }
 
+        // log4net XML: the logger alone, at Info, writes each message on a line of the file,
+        // through a SpcfBufferedRollingFileAppender with these params.
+        protected static string LoggerXml(string loggerName, string file, string appenderParams)
+        {
+            return "<log4net><appender name=\"" + loggerName + "File\" type=\"Intuit.Spc.Foundations.PrimarySpecific."
+                + "Logging.CustomAppender.SpcfBufferedRollingFileAppender\"><param name=\"File\" value=\"" + file + "\"/>"
+                + appenderParams + "<layout type=\"log4net.Layout.PatternLayout\"><param name=\"ConversionPattern\""
+                + " value=\"%m%n\"/></layout></appender><logger name=\"" + loggerName + "\" additivity=\"false\">"
+                + "<level value=\"INFO\"/><appender-ref ref=\"" + loggerName + "File\"/></logger></log4net>";
+        }
+
         protected static string[] ReadLines(string file)
         {
             return File.Exists(file) ? File.ReadAllLines(file) : new string[0];

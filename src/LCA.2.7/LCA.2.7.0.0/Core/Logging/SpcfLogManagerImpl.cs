@@ -59,7 +59,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
             {
                 SetDefaultConfiguration();
 
-                SpcfLogManager.PutContext(PROCESS_ID_CONVERSION_PATTERN_STRING, SpcfSystem.CurrentProcessID);
+                log4net.GlobalContext.Properties[PROCESS_ID_CONVERSION_PATTERN_STRING] = SpcfSystem.CurrentProcessID;
             }
         }
 

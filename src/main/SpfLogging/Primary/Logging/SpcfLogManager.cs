@@ -17,11 +17,6 @@ namespace Intuit.Spc.Foundations.Primary.Logging
         private static bool mSwallowNewLine = false;
         private static bool mInternalDebugging = false;
 
-        //
-        // SpcfLogManagerImpl's static constructor calls PutContext before the 'new' below returns.
-        // That nested call, on the same thread, finds no instance yet and creates it itself;
-        // the instance made first is the one kept.
-        //
         private static SpcfLogManager Instance
         {
             get
@@ -32,12 +27,7 @@ namespace Intuit.Spc.Foundations.Primary.Logging
                     {
                         if (mInstance == null)
                         {
-                            SpcfLogManager created = new SpcfLogManagerImpl();
-
-                            if (mInstance == null)
-                            {
-                                mInstance = created;
-                            }
+                            mInstance = new SpcfLogManagerImpl();
                         }
                     }
                 }
