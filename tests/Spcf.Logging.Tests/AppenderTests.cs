@@ -92,6 +92,40 @@ namespace Intuit.Spc.Foundations.Tests
             Assert.Equal(new string[] { "kept" }, ReadLines(mFile));
         }
 
+        // A message that holds its event in the appender until the test lets it go.
+        private class SlowMessage
+        {
+            public readonly ManualResetEventSlim Rendering = new ManualResetEventSlim();
+            public readonly ManualResetEventSlim Finish = new ManualResetEventSlim();
+
+            public override string ToString()
+            {
+                Rendering.Set();
+                Finish.Wait();
+                return "slow";
+            }
+        }
+
+        [Fact]
+        public void TheTimerWaitsForAnEventBeingWritten()
+        {
+            Configure("<param name=\"BufferTime\" value=\"1\"/>");
+            BlockFile();
+            mLogger.Log(SpcfLevel.Info, "kept", null);
+
+            SlowMessage slow = new SlowMessage();
+            Thread writer = new Thread(() => mLogger.Log(SpcfLevel.Info, slow, null));
+            writer.Start();
+            slow.Rendering.Wait();
+            UnblockFile();
+            Thread.Sleep(2000);     // the timer fires while the event is being written
+            slow.Finish.Set();
+            writer.Join();
+            Thread.Sleep(500);
+
+            Assert.Contains(Directory.GetFiles(mFolder), file => File.ReadAllText(file).Contains("slow"));
+        }
+
         [Fact]
         public void ASmallMaximumFileSizeRollsTheFile()
         {

@@ -332,10 +332,14 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
                 mTimer.Change(-1, -1);
             }
 
+            // The timer runs on a pool thread: it takes the appender's lock, as logging does.
             protected void AttemptFlush(object stateInfo)
             {
-                AcquireLock();
-                ReleaseLock();
+                lock (((SpcfBufferedRollingFileAppender)CurrentAppender).LockObj)
+                {
+                    AcquireLock();
+                    ReleaseLock();
+                }
             }
         }
     }
