@@ -121,7 +121,6 @@ namespace Intuit.Spc.Foundations.Tests
             Thread.Sleep(2000);     // the timer fires while the event is being written
             slow.Finish.Set();
             writer.Join();
-            Thread.Sleep(500);
 
             Assert.Contains(Directory.GetFiles(mFolder), file => File.ReadAllText(file).Contains("slow"));
         }
