@@ -338,15 +338,15 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
             tempDirectory.Append(SpcfSystem.FileSeparator);
             tempDirectory.Append("SpcfLogging");
 
-            String javaLibDefaultFileLogPath = tempDirectory.Append(SpcfSystem.FileSeparator)
+            String defaultFileLogPath = tempDirectory.Append(SpcfSystem.FileSeparator)
                 .Append("DefaultFileLog.log").ToString();
 
-            javaLibDefaultFileLogPath = javaLibDefaultFileLogPath.Replace("\\", "\\\\");
+            defaultFileLogPath = defaultFileLogPath.Replace("\\", "\\\\");
 
             SpcfStringBuilder configBuffer = SpcfFactory.Instance.CreateStringBuilder();
             configBuffer.Append("<log4net update=\"Merge\" debug=\"false\">");
             configBuffer.Append("<appender name=\"DefaultAppender\" type=\"Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender.SpcfBufferedRollingFileAppender\" >");
-            configBuffer.Append("<param name=\"File\" value=\"" + javaLibDefaultFileLogPath + "\" />");
+            configBuffer.Append("<param name=\"File\" value=\"" + defaultFileLogPath + "\" />");
             configBuffer.Append("<param name=\"AppendToFile\" value=\"true\" />");
             configBuffer.Append("<param name=\"MaximumFileSize\" value=\"250KB\" />");
             configBuffer.Append("<param name=\"MaxSizeRollBackups\" value=\"4\" />");

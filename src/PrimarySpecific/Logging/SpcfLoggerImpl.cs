@@ -64,10 +64,10 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
                 sb.Append(" " + mSpecificLogger.Repository.RendererMap.FindAndRender(e));
             }
 
-            String cbf = sb.ToString().Replace(SpcfSystem.NewLine, " ").Trim();
-            cbf = cbf.Replace("\n", " ").Trim();
+            String singleLineMessage = sb.ToString().Replace(SpcfSystem.NewLine, " ").Trim();
+            singleLineMessage = singleLineMessage.Replace("\n", " ").Trim();
 
-            mSpecificLogger.Log(this.GetType(), ConvertLevel(level), cbf, null);
+            mSpecificLogger.Log(this.GetType(), ConvertLevel(level), singleLineMessage, null);
 
         }
 

@@ -153,11 +153,11 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
                                 Directory.CreateDirectory(directory);   // mNNN
                             }
 
-                            FileMode fileToFileMode = mAppend
+                            FileMode fileMode = mAppend
                                                           ? FileMode.Append
                                                           : FileMode.Create;
 
-								mStream = new FileStream(mFileName, fileToFileMode, FileAccess.Write,
+								mStream = new FileStream(mFileName, fileMode, FileAccess.Write,
 												FileShare.Read);     // mNNN
                         }
                     }
