@@ -1,5 +1,4 @@
 #region Using Directives
-using levels = Intuit.Spc.Foundations.Primary.Logging;
 using Intuit.Spc.Foundations.Portability;
 using Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender;
 using Intuit.Spc.Foundations.Primary.Config;
@@ -239,7 +238,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
             SetDefaultConfiguration();
         }
 
-        protected override bool DoConfigureLogger(string loggerName, string fullFilePath, levels.SpcfLevel level,
+        protected override bool DoConfigureLogger(string loggerName, string fullFilePath, SpcfLevel level,
             bool outputToConsole)
         {
             if (Exists(loggerName))
@@ -370,14 +369,14 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging
             return new StringBuilder(@"C:\");
         }
 
-        protected override levels.SpcfLevel DoGetThreshold()
+        protected override SpcfLevel DoGetThreshold()
         {
             return SpcfLoggerImpl.ConvertLevel(GetLoggerRepository().Threshold);
         }
 
-        protected override levels.SpcfLevel DoSetThreshold(levels.SpcfLevel level)
+        protected override SpcfLevel DoSetThreshold(SpcfLevel level)
         {
-            levels.SpcfLevel currentThreshold = DoGetThreshold();
+            SpcfLevel currentThreshold = DoGetThreshold();
 
             GetLoggerRepository().Threshold = SpcfLoggerImpl.ConvertLevel(level);
 
