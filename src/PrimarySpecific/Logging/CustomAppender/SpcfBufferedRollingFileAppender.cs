@@ -135,7 +135,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
             }
 
             // *****EXCEPTION MANAGEMENT POLICY*****
-            // Creating the directory (mNNN) and opening the file (mNNN) may throw,
+            // Creating the directory and opening the file may throw,
             // e.g. because of read-only access or insufficient permissions. These
             // exceptions are caught and the events are buffered instead.
             //
@@ -150,7 +150,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
                             string directory = Path.GetDirectoryName(mFileName);
                             if (Directory.Exists(directory) == false)
                             {
-                                Directory.CreateDirectory(directory);   // mNNN
+                                Directory.CreateDirectory(directory);
                             }
 
                             FileMode fileMode = mAppend
@@ -158,7 +158,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
                                                           : FileMode.Create;
 
 								mStream = new FileStream(mFileName, fileMode, FileAccess.Write,
-												FileShare.Read);     // mNNN
+												FileShare.Read);
                         }
                     }
                     catch (Exception exception)
@@ -261,7 +261,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
                 }
                 fileName = fileName + ".backup." + DateTime.Now.ToString("yyyyMMddHHmmssffff") + ".log";
                 
-                // *****EXCEPTION MANAGEMENT POLICY1*****
+                // *****EXCEPTION MANAGEMENT POLICY*****
                 // This code is guarded by an exception
                 StreamWriter writer = null;
                 try
@@ -285,7 +285,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
                     using (CurrentAppender.SecurityContext.Impersonate(this))
                     {
                         using (FileStream backupFile = new FileStream(fileName, FileMode.Append, FileAccess.Write,
-                                                               FileShare.Read))    // mNNN
+                                                               FileShare.Read))
                         {
                             mBufferStream.WriteTo(backupFile);
                         }
