@@ -312,7 +312,7 @@ namespace Intuit.Spc.Foundations.PrimarySpecific.Logging.CustomAppender
                 mBufferStream.SetLength(0);
                 mFirstQueuedMessageTimestamp = DateTime.MaxValue;
 
-                if (mBackupHistory.Length > 16834)
+                if (mBackupHistory.Length > DefaultBufferSize)
                 {
                     // Cut the buffer stream in half before moving on...
                     byte[] buffer = mBackupHistory.ToArray();
